@@ -1,0 +1,16 @@
+using ObroVel.Converters;
+using ObroVel.Extensions;
+using ObroVel.Models;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
+
+namespace ObroVel.Data.Configuration
+{
+    internal class PrintingJobConfiguration : IEntityTypeConfiguration<PrintingJob>
+    {
+        public void Configure(EntityTypeBuilder<PrintingJob> builder)
+        {
+            builder.ToTable("PrintingJobs");
+        }
+    }
+}

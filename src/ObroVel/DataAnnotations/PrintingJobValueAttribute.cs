@@ -1,0 +1,12 @@
+namespace ObroVel.DataAnnotations;
+
+[AttributeUsage(AttributeTargets.Property)]
+public class PrintingJobValueAttribute: Attribute
+{
+    public PrintingJobValueAttribute (string description)
+    {
+        Description = description;
+    }
+    
+    public string Description { get; set; }
+}

@@ -1,0 +1,9 @@
+namespace ObroVel.Dtos;
+
+public enum LabelElementType
+{
+    Text,
+    Code128,
+    Image,
+    Line
+}

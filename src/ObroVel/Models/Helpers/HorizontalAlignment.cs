@@ -1,0 +1,8 @@
+namespace ObroVel.Models.Helpers;
+
+public enum HorizontalAlignment
+{
+    Left,
+    Center,
+    Right
+}

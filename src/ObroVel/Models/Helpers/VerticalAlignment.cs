@@ -1,0 +1,8 @@
+namespace ObroVel.Models.Helpers;
+
+public enum VerticalAlignment
+{
+    Top,
+    Middle,
+    Bottom
+}

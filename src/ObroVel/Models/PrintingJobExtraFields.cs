@@ -1,0 +1,6 @@
+using Microsoft.EntityFrameworkCore;
+
+namespace ObroVel.Models;
+
+[Owned]
+public abstract class PrintingJobExtraFields;

@@ -1,0 +1,6 @@
+namespace ObroVel.Options;
+
+public class LabelPrinterOptions
+{
+    public Type? Type { get; set; }
+}
