@@ -1,4 +1,3 @@
-using ObroVel.Converters;
 using ObroVel.Extensions;
 using ObroVel.Models;
 using Microsoft.EntityFrameworkCore;
