@@ -93,6 +93,7 @@ namespace ObroVel
                     dtoElement.Margin = barCodeElement.Margin;
                     dtoElement.Separator = barCodeElement.Separator;
                     dtoElement.AiPropertyNames = barCodeElement.AiPropertyNames;
+                    dtoElement.DefaultValues = barCodeElement.DefaultValues;
                     dtoElement.Ais = barCodeElement.Ais;
                 }
                 else if (textElement is not null)

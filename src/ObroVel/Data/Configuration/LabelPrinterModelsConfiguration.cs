@@ -11,7 +11,7 @@ public static class LabelPrinterModelsConfiguration
     {
         builder.ApplyConfiguration(new LabelTemplateConfiguration());
         builder.ApplyConfiguration(new LabelElementConfiguration());
-        builder.Entity<PrintingJob>().ToTable("PrintingJobs");
+        builder.ApplyConfiguration(new PrintingJobConfiguration());
         builder.Entity<PrintingJob>().OwnsOne(extraFieldsType, nameof(PrintingJob.PrintingJobExtraFields));
     }
 }

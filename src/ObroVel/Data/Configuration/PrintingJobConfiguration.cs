@@ -10,6 +10,7 @@ namespace ObroVel.Data.Configuration
         public void Configure(EntityTypeBuilder<PrintingJob> builder)
         {
             builder.ToTable("PrintingJobs");
+            builder.OwnsOne(j => j.Code128, c => c.OwnsOne(n => n.NetWeight));
         }
     }
 }
