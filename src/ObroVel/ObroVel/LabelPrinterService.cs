@@ -36,7 +36,7 @@ namespace ObroVel
         private readonly IOptions<LabelPrinterOptions> _options;
 
         private const int DefaultDpis = 96;
-        private const string BarCodeFontPath = @"contentFiles\fonts\advc128b.ttf";
+        private const string BarCodeFontPath = @"contentFiles/fonts/advc128b.ttf";
 
         private Graphics? _graphics;
         private float _heightPx;
@@ -110,7 +110,7 @@ namespace ObroVel
                     if (element is ImageElement img)                                               
                         DrawImage(img.GetImageBase64(), img.X, img.Y, img.Width ?? 0, img.Height ?? 0);                    
                     else if (element is LineElement line)                    
-                        DrawLine(line.X, line.Y, line.Width, line.Height, line.FullWidth);                    
+                        DrawLine(line.X, line.Y, line.Width, line.Height, line.FullWidth, line.Color);                    
                     else if (element is TextElement text)                   
                         DrawString(ReplacePlaceholders(text.Content, valuesForText), 
                             text.FontSize, 
