@@ -25,6 +25,7 @@ namespace ObroVel
                     Name = dto.Name
                 };
                 template.Elements.Clear();
+                this.MapFromDto(dto, template);
                 dbContext.Set<LabelTemplate>().Add(template);
                 await dbContext.SaveChangesAsync();
 

@@ -29,10 +29,12 @@ public class DesignerTests
         int id;
         using (var context = new TestDbContext(connection))
         {
-            var created = await _designer.SaveDto(context, new LabelTemplateDto { Name = "Caixa", Width = 100, Height = 50 });
+            var created = await _designer.SaveDto(context, new LabelTemplateDto { Name = "Caixa", Width = 100, Height = 50, Elements = FourElements() });
             Assert.True(created.success);
             id = created.templateId!.Value;
         }
+        using (var context = new TestDbContext(connection))
+            Assert.Equal(4, context.Set<LabelTemplate>().Single(t => t.Id == id).Elements.Count);
 
         var dto = new LabelTemplateDto { Id = id, Name = "Caixa grande", Width = 120, Height = 60, Elements = FourElements() };
         for (var i = 0; i < 2; i++)
