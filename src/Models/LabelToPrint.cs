@@ -91,7 +91,7 @@ namespace ObroVel.Models
 
                         if (item is LineElement lineElement)
                         {
-                            this.DrawLine(lineElement.Thickness, lineElement.X, lineElement.Y, lineElement.Width ?? 0, lineElement.Height ?? 0, lineElement.FullWidth);
+                            this.DrawLine(lineElement.Thickness, lineElement.X, lineElement.Y, lineElement.Width ?? 0, lineElement.Height ?? 0, lineElement.FullWidth, lineElement.Color);
                             continue;
                         }
 
@@ -217,14 +217,14 @@ namespace ObroVel.Models
             this._graphics.DrawImage(bitmap, new System.Drawing.RectangleF(x, y, width, height));
         }
 
-        private void DrawImage(string fileName, float x, float y, float width, float height)
+        private void DrawImage(string base64Image, float x, float y, float width, float height)
         {
             x = this.AdjustDpis(x);
             y = this.AdjustDpis(y);
             width = this.AdjustDpis(width);
             height = this.AdjustDpis(height);
 
-            using (Bitmap tempBitmap = new Bitmap(fileName))
+            using (Bitmap tempBitmap = new Bitmap(new MemoryStream(Convert.FromBase64String(base64Image))))
             {
                 Bitmap bitmap = new Bitmap((int)width, (int)height);
                 bitmap.SetResolution(this.CurrentDpis, this.CurrentDpis);
@@ -238,7 +238,7 @@ namespace ObroVel.Models
                     tempGraphics.Clear(Color.Transparent);
                     tempGraphics.DrawImage(tempBitmap, 0, 0, width, height);
 
-                    this.DrawImage(bitmap, x, y, width, height);
+                    this._graphics.DrawImage(bitmap, new System.Drawing.RectangleF(x, y, width, height));
                 }
             }
         }
@@ -305,15 +305,15 @@ namespace ObroVel.Models
                     if (horizontalAlignment == null)
                         horizontalAlignment = HorizontalAlignment.Left;
 
-                    mainDrawFormate.Alignment = Enum.TryParse(horizontalAlignment.ToString(), out StringAlignment parsedHorizontalAlignment) 
-                        ? parsedHorizontalAlignment 
+                    mainDrawFormate.Alignment = horizontalAlignment == HorizontalAlignment.Right ? StringAlignment.Far
+                        : horizontalAlignment == HorizontalAlignment.Center ? StringAlignment.Center
                         : StringAlignment.Near;
 
                     if (verticalAlignment == null)
                         verticalAlignment = VerticalAlignment.Middle;
 
-                    mainDrawFormate.LineAlignment = Enum.TryParse(verticalAlignment.ToString(), out StringAlignment parsedVerticalAlignment)
-                        ? parsedVerticalAlignment
+                    mainDrawFormate.LineAlignment = verticalAlignment == VerticalAlignment.Top ? StringAlignment.Near
+                        : verticalAlignment == VerticalAlignment.Bottom ? StringAlignment.Far
                         : StringAlignment.Center;
 
                     float stringHeight = 0;

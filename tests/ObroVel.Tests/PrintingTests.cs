@@ -1,4 +1,6 @@
 using System.Diagnostics;
+using System.Globalization;
+using System.Text.RegularExpressions;
 using System.Drawing;
 using BrivonorBarCodes;
 using BrivonorBarCodes.Models;
@@ -8,6 +10,8 @@ using ObroVel.Models.Elements;
 using ObroVel.Options;
 using Xunit;
 using Color = ObroVel.Models.Helpers.Color;
+using HorizontalAlignment = ObroVel.Models.Helpers.HorizontalAlignment;
+using VerticalAlignment = ObroVel.Models.Helpers.VerticalAlignment;
 
 namespace ObroVel.Tests;
 
@@ -60,6 +64,47 @@ public class PrintingTests
         using var page = new Bitmap(png + ".png");
         Assert.Contains(Enumerable.Range(0, page.Width * page.Height).Select(i => page.GetPixel(i % page.Width, i / page.Width)),
             c => c.R > 200 && c.G < 60 && c.B < 60);
+    }
+
+    [Fact]
+    public void PrintAlignsTextOnItsPoint()
+    {
+        TextElement Aligned(string content, HorizontalAlignment horizontal, VerticalAlignment vertical)
+        {
+            var text = Text(content, 3f);
+            (text.X, text.HorizontalAlignment, text.VerticalAlignment) = (5, horizontal, vertical);
+            return text;
+        }
+        var job = new PrintingJob { PrinterName = "LabelPrinter", Copies = 1, Code128 = new Code128() };
+
+        var pdf = PrintToPdf(() => _service.Print(Template(Aligned("Alfa", HorizontalAlignment.Left, VerticalAlignment.Top),
+            Aligned("Omega", HorizontalAlignment.Right, VerticalAlignment.Bottom)), job));
+
+        var words = Run("pdftotext", $"-bbox {pdf} -");
+        float Edge(string word, string side) =>
+            float.Parse(Regex.Match(words, $@"{side}=""([\d.]+)""[^>]*>{word}<").Groups[1].Value, CultureInfo.InvariantCulture);
+        Assert.True(Edge("Omega", "xMax") < Edge("Alfa", "xMin") + 2, words);
+        Assert.True(Edge("Omega", "yMax") < Edge("Alfa", "yMin") + 2, words);
+    }
+
+    [Fact]
+    public void PrintReadsDefaultDecimalsWithADotInAnyCulture()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            var template = Template(new Code128Element { X = 0.2f, Y = 0.5f, FontSize = 0.25f, AiPropertyNames = ["NetWeight"], DefaultValues = ["12.5"] });
+            var job = new PrintingJob { PrinterName = "LabelPrinter", Copies = 1, Code128 = new Code128() };
+
+            var pdf = PrintToPdf(() => _service.Print(template, job));
+
+            Assert.Contains("(3101)000125", Run("pdftotext", $"{pdf} -"));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]

@@ -6,6 +6,7 @@ using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.Drawing.Printing;
 using System.Drawing.Text;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -144,9 +145,9 @@ namespace ObroVel
                                   if (requestedValueStr.Contains('.')) {
                                     string[] split = requestedValueStr.Split('.');
                                     requestedDecimalCount = split[1].Length;
-                                    decimal.TryParse(requestedValueStr, out requestedValue);
+                                    decimal.TryParse(requestedValueStr, NumberStyles.Number, CultureInfo.InvariantCulture, out requestedValue);
                                   } else {
-                                    decimal.TryParse(requestedValueStr, out requestedValue);
+                                    decimal.TryParse(requestedValueStr, NumberStyles.Number, CultureInfo.InvariantCulture, out requestedValue);
                                   }
                                 }
 
@@ -341,16 +342,16 @@ namespace ObroVel
             {
                 horizontalAlignment = HorizontalAlignment.Left;
             }
-            sf.Alignment = Enum.TryParse(horizontalAlignment.ToString(), out StringAlignment parsedValue)
-                ? parsedValue
+            sf.Alignment = horizontalAlignment == HorizontalAlignment.Right ? StringAlignment.Far
+                : horizontalAlignment == HorizontalAlignment.Center ? StringAlignment.Center
                 : StringAlignment.Near;
 
             if (!verticalAlignment.HasValue)
             {
                 verticalAlignment = VerticalAlignment.Middle;
             }
-            sf.LineAlignment = Enum.TryParse(verticalAlignment.ToString(), out StringAlignment parsedValue2)
-                ? parsedValue2
+            sf.LineAlignment = verticalAlignment == VerticalAlignment.Top ? StringAlignment.Near
+                : verticalAlignment == VerticalAlignment.Bottom ? StringAlignment.Far
                 : StringAlignment.Center;
 
             var textSizeY = (float)0;
@@ -471,7 +472,7 @@ namespace ObroVel
             if (commaIndex >= 0)
                 base64String = base64String.Substring(commaIndex + 1);
             var imageBytes = Convert.FromBase64String(base64String);
-            using var ms = new MemoryStream(imageBytes);
+            var ms = new MemoryStream(imageBytes);
             return new Bitmap(ms);
         }
 
