@@ -72,8 +72,8 @@ namespace ObroVel
             printDocument.PrinterSettings.DefaultPageSettings.Margins.Left = 0;
             printDocument.PrinterSettings.DefaultPageSettings.Margins.Top = 0;
             printDocument.PrinterSettings.FromPage = 1;
-            printDocument.PrinterSettings.ToPage = (int)printingJob.Copies;
-            printDocument.PrinterSettings.MaximumPage = (int)printingJob.Copies;
+            printDocument.PrinterSettings.ToPage = printingJob.Copies;
+            printDocument.PrinterSettings.MaximumPage = printingJob.Copies;
             printDocument.PrinterSettings.Copies = printingJob.Copies;
 
             printDocument.PrintPage += (_, e) =>
@@ -141,7 +141,7 @@ namespace ObroVel
                                 int? requestedDecimalCount = null;
                                 decimal requestedValue = 0;
                                 if (defaultValue != null) {
-                                  string requestedValueStr = defaultValue.ToString();
+                                  string requestedValueStr = defaultValue;
                                   if (requestedValueStr.Contains('.')) {
                                     string[] split = requestedValueStr.Split('.');
                                     requestedDecimalCount = split[1].Length;
@@ -241,8 +241,8 @@ namespace ObroVel
             width = AdjustUnit(width);
             height = AdjustUnit(height);
 
-            var heightToSet = (float)0;
-            var widthToSet = (float)0;
+            var heightToSet = 0f;
+            var widthToSet = 0f;
 
             if (height != null)
                 heightToSet = height.Value;
@@ -262,7 +262,6 @@ namespace ObroVel
 
             using var brush = new SolidBrush(c);
             _graphics!.FillRectangle(brush, x1, y1, widthToSet, heightToSet);
-            brush.Dispose();
         }
 
         private void DrawImage(string base64Image, float x, float y, float width, float height)
@@ -283,7 +282,7 @@ namespace ObroVel
                     targetHeightPx,
                     PixelFormat.Format32bppArgb);
 
-                resized.SetResolution(_currentDpis!, _currentDpis!);
+                resized.SetResolution(_currentDpis, _currentDpis);
 
                 using (Graphics gr = Graphics.FromImage(resized))
                 {
@@ -354,8 +353,8 @@ namespace ObroVel
                 : verticalAlignment == VerticalAlignment.Bottom ? StringAlignment.Far
                 : StringAlignment.Center;
 
-            var textSizeY = (float)0;
-            var textSizeX = (float)0;
+            var textSizeY = 0f;
+            var textSizeX = 0f;
             if (height == null || width == null)
             {
                 try
@@ -476,7 +475,7 @@ namespace ObroVel
             return new Bitmap(ms);
         }
 
-        private int MillimetersToPixels(float mm) => (int)(mm * _currentDpis! / 25.4f);
+        private int MillimetersToPixels(float mm) => (int)(mm * _currentDpis / 25.4f);
 
         public List<(string Placeholder, string? Description, bool IsDate, bool IsCode128)> GetPlaceholders()
         {
@@ -503,7 +502,7 @@ namespace ObroVel
 
         public List<PropertyInfo> GetPlaceholderProperties()
         {
-            return typeof(PrintingJob).GetProperties().Where(p => p.GetCustomAttribute<PrintingJobValueAttribute>() != null).Select(p => p).ToList();
+            return typeof(PrintingJob).GetProperties().Where(p => p.GetCustomAttribute<PrintingJobValueAttribute>() != null).ToList();
         }
 
         public List<(PropertyInfo prop, PropertyInfo prop2)> GetPlaceholderClassProperties()
@@ -513,7 +512,7 @@ namespace ObroVel
 
         public List<PropertyInfo> GetPlaceholderExtraProperties()
         {
-            return _options.Value.Type.GetProperties().Where(p => p.GetCustomAttribute<PrintingJobValueAttribute>() != null).Select(p => p).ToList();
+            return _options.Value.Type.GetProperties().Where(p => p.GetCustomAttribute<PrintingJobValueAttribute>() != null).ToList();
         }
 
         public static string GetPlaceholder(PropertyInfo property, PropertyInfo? propertyOfClass = null)
@@ -551,7 +550,7 @@ namespace ObroVel
             if (printingJob.PrintingJobExtraFields == null)
               continue;
 
-            var value = prop!.GetValue(printingJob.PrintingJobExtraFields);
+            var value = prop.GetValue(printingJob.PrintingJobExtraFields);
             if (value != null)
               keyValues.Add(new PlaceholderPropertyValue(prop, GetPlaceholder(prop), value));
           }
@@ -569,13 +568,13 @@ namespace ObroVel
 
         private static object? ConvertToPropertyType(string value, Type targetType)
         {
-            Type? nullableType = Nullable.GetUnderlyingType(targetType) ?? targetType;
+            var underlyingType = Nullable.GetUnderlyingType(targetType) ?? targetType;
 
-            if (nullableType == typeof(string))
+            if (underlyingType == typeof(string))
                 return value;
-            if (nullableType == typeof(int) && int.TryParse(value, out var intValue))
+            if (underlyingType == typeof(int) && int.TryParse(value, out var intValue))
                 return intValue;
-            if (nullableType == typeof(DateOnly) && DateOnly.TryParse(value, out var dateValue))
+            if (underlyingType == typeof(DateOnly) && DateOnly.TryParse(value, out var dateValue))
                 return dateValue;
             
             return null;
@@ -585,10 +584,7 @@ namespace ObroVel
             if (string.IsNullOrEmpty(text))
                 return text;
 
-            if (text.Length <= 0)
-                return text;
-
-            // Format {Propert} i {Property:Format}
+            // Format {Property} i {Property:Format}
             string pattern = @"\{([^}:]+)(?::([^}]+))?\}";
 
             return Regex.Replace(text, pattern, match =>

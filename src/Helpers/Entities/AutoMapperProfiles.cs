@@ -8,7 +8,7 @@ using ObroVel.Models.Helpers;
 namespace ObroVel.Helpers.Entities;
 
 /// <summary>
-/// A class to create Automapper profiles for DTO classes.
+/// A class to create AutoMapper profiles for DTO classes.
 /// </summary>
 public class AutoMapperProfiles : Profile
 {

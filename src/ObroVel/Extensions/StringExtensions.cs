@@ -9,7 +9,7 @@ namespace ObroVel.Extensions
     {
         public static string ReplacePlaceholders(this string text, PrintingJob printingJob, string dateFormat)
         {
-            if (string.IsNullOrEmpty(text) || text.Length <= 0 )
+            if (string.IsNullOrEmpty(text))
             {
                 return text;
             }
@@ -60,7 +60,7 @@ namespace ObroVel.Extensions
                 }
                 return dateValue.Value.ToString(dateFormat);
             }
-            return valueObject?.ToString();
+            return valueObject.ToString();
         }
     }
 }

@@ -24,7 +24,7 @@ namespace ObroVel.Helpers
 
         public static List<PropertyInfo> GetPlaceholderProperties()
         {
-            return [.. typeof(PrintingJob).GetProperties().Where(p => p.GetCustomAttribute<PrintingJobValueAttribute>() != null).Select(p => p)];
+            return [.. typeof(PrintingJob).GetProperties().Where(p => p.GetCustomAttribute<PrintingJobValueAttribute>() != null)];
         }
 
         public static List<(PropertyInfo Property, PropertyInfo Item)> GetPlaceholderClassProperties()
