@@ -300,19 +300,19 @@ namespace ObroVel.Models
 
                 using (SolidBrush brush = new SolidBrush(drawColor))
                 {
-                    var mainDrawFormate = new StringFormat();
+                    var mainDrawFormat = new StringFormat();
 
                     if (horizontalAlignment == null)
                         horizontalAlignment = HorizontalAlignment.Left;
 
-                    mainDrawFormate.Alignment = horizontalAlignment == HorizontalAlignment.Right ? StringAlignment.Far
+                    mainDrawFormat.Alignment = horizontalAlignment == HorizontalAlignment.Right ? StringAlignment.Far
                         : horizontalAlignment == HorizontalAlignment.Center ? StringAlignment.Center
                         : StringAlignment.Near;
 
                     if (verticalAlignment == null)
                         verticalAlignment = VerticalAlignment.Middle;
 
-                    mainDrawFormate.LineAlignment = verticalAlignment == VerticalAlignment.Top ? StringAlignment.Near
+                    mainDrawFormat.LineAlignment = verticalAlignment == VerticalAlignment.Top ? StringAlignment.Near
                         : verticalAlignment == VerticalAlignment.Bottom ? StringAlignment.Far
                         : StringAlignment.Center;
 
@@ -348,17 +348,17 @@ namespace ObroVel.Models
 
                     if (width == null && height == null && fullWidthValue == false)
                     {
-                        this._graphics.DrawString(text, font, brush, new PointF(x, y), mainDrawFormate);
+                        this._graphics.DrawString(text, font, brush, new PointF(x, y), mainDrawFormat);
                         return;
                     }
 
                     if (fullWidthValue)
                     {
-                        this._graphics.DrawString(text, font, brush, new System.Drawing.RectangleF(0, y, this.WidthPx, stringHeight), mainDrawFormate);
+                        this._graphics.DrawString(text, font, brush, new System.Drawing.RectangleF(0, y, this.WidthPx, stringHeight), mainDrawFormat);
                         return;
                     }
 
-                    this._graphics.DrawString(text, font, brush, new System.Drawing.RectangleF(x, y, stringWidth, stringHeight), mainDrawFormate);
+                    this._graphics.DrawString(text, font, brush, new System.Drawing.RectangleF(x, y, stringWidth, stringHeight), mainDrawFormat);
                 }
             }
         }
@@ -370,21 +370,21 @@ namespace ObroVel.Models
             fontSize = this.AdjustDpis(fontSize);
             margin = this.AdjustDpis(margin);
 
-            float stampingForCollectiveCode = transform == null ? 3 : (float)transform;
-            float setFontSize = barCodeFontSize == null ? 16 : (float)barCodeFontSize;
-            setFontSize = this.AdjustDpis(setFontSize);
+            float verticalScale = transform == null ? 3 : (float)transform;
+            float codeFontSize = barCodeFontSize == null ? 16 : (float)barCodeFontSize;
+            codeFontSize = this.AdjustDpis(codeFontSize);
 
-            float stampingOffset = (float)y / stampingForCollectiveCode;
-            float shift = setFontSize - this.AdjustDpis(1);
-            float offsetCode39 = y + shift * stampingForCollectiveCode;
+            float scaledY = y / verticalScale;
+            float shift = codeFontSize - this.AdjustDpis(1);
+            float barCodeBottom = y + shift * verticalScale;
 
             using (PrivateFontCollection pfc = new PrivateFontCollection())
             {
                 this._logger.Debug("Font path: " + Path.Combine(AppContext.BaseDirectory, BarCodeFontPath));
                 pfc.AddFontFile(Path.Combine(AppContext.BaseDirectory, BarCodeFontPath));
                 FontFamily fontFamily = pfc.Families[0];
-                this._graphics.ScaleTransform(1, stampingForCollectiveCode);
-                using (Font font = new Font(fontFamily, setFontSize, FontStyle.Regular, GraphicsUnit.Pixel))
+                this._graphics.ScaleTransform(1, verticalScale);
+                using (Font font = new Font(fontFamily, codeFontSize, FontStyle.Regular, GraphicsUnit.Pixel))
                 {
                     var drawFormat = new StringFormat()
                     {
@@ -397,11 +397,11 @@ namespace ObroVel.Models
                     {
                         float newWidth = this.WidthPx - x;
                         drawFormat.Alignment = StringAlignment.Center;
-                        this._graphics.DrawString(barCode, font, Brushes.Black, new RectangleF(x, stampingOffset, newWidth, offsetCode39), drawFormat);
+                        this._graphics.DrawString(barCode, font, Brushes.Black, new RectangleF(x, scaledY, newWidth, barCodeBottom), drawFormat);
                     }
                     else
                     {
-                        this._graphics.DrawString(barCode, font, Brushes.Black, new PointF(x, stampingOffset), drawFormat);
+                        this._graphics.DrawString(barCode, font, Brushes.Black, new PointF(x, scaledY), drawFormat);
                     }
 
                     this._graphics.ResetTransform();
@@ -419,11 +419,11 @@ namespace ObroVel.Models
                     {
                         float newWidth = this.WidthPx - x;
                         drawFormat.Alignment = StringAlignment.Center;
-                        this._graphics.DrawString(barCodeAsText, font, Brushes.Black, new RectangleF(x, offsetCode39 + margin, newWidth, fontSize * 2), drawFormat);
+                        this._graphics.DrawString(barCodeAsText, font, Brushes.Black, new RectangleF(x, barCodeBottom + margin, newWidth, fontSize * 2), drawFormat);
                     }
                     else
                     {
-                        this._graphics.DrawString(barCodeAsText, font, Brushes.Black, new PointF(x, offsetCode39 + margin), drawFormat);
+                        this._graphics.DrawString(barCodeAsText, font, Brushes.Black, new PointF(x, barCodeBottom + margin), drawFormat);
                     }
                 }
             }

@@ -401,10 +401,10 @@ namespace ObroVel
 
             var t = transform ?? 3;
 
-            float codeFontprintSize = barCodeFontSize ?? 0.423f;
-            codeFontprintSize = AdjustUnit(codeFontprintSize);
+            float codeFontPrintSize = barCodeFontSize ?? 0.423f;
+            codeFontPrintSize = AdjustUnit(codeFontPrintSize);
 
-            var codeFontCanvasSize = codeFontprintSize / 0.94f;
+            var codeFontCanvasSize = codeFontPrintSize / 0.94f;
 
             var singleHeightSize = y + (codeFontCanvasSize * t);
 
@@ -412,7 +412,7 @@ namespace ObroVel
             _logger?.Debug("Font path: " + Path.Combine(AppContext.BaseDirectory, BarCodeFontPath));
             privateFonts.AddFontFile(Path.Combine(AppContext.BaseDirectory, BarCodeFontPath));
 
-            using (var barCodeFont = new Font(privateFonts.Families[0], codeFontprintSize, FontStyle.Regular, GraphicsUnit.Millimeter))
+            using (var barCodeFont = new Font(privateFonts.Families[0], codeFontPrintSize, FontStyle.Regular, GraphicsUnit.Millimeter))
             {
                 var sf = new StringFormat();
                 sf.Alignment = StringAlignment.Near;
